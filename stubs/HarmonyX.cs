@@ -1,0 +1,19 @@
+// Stand-in for HarmonyX, the Harmony that BepInEx ships: its PatchAll(Type) and UnpatchSelf(),
+// which Lib.Harmony lacks, handed on to Lib.Harmony.
+using System;
+
+namespace HarmonyLib
+{
+    public static class HarmonyXExtensions
+    {
+        public static void PatchAll(this Harmony harmony, Type type)
+        {
+            harmony.CreateClassProcessor(type).Patch();
+        }
+
+        public static void UnpatchSelf(this Harmony harmony)
+        {
+            harmony.UnpatchAll(harmony.Id);
+        }
+    }
+}
