@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using System.Reflection.Emit;
 using HarmonyLib;
 
@@ -9,9 +10,9 @@ namespace GameplayAndCombatQoL
     /// </summary>
     internal static class GuardianPowerPatches
     {
-        private static readonly System.Reflection.MethodInfo CanMoveMethod =
+        private static readonly MethodInfo CanMoveMethod =
             AccessTools.Method(typeof(Character), "CanMove");
-        private static readonly System.Reflection.MethodInfo CanMoveOrEncumberedMethod =
+        private static readonly MethodInfo CanMoveOrEncumberedMethod =
             AccessTools.Method(typeof(GuardianPowerPatches), nameof(CanMoveOrEncumbered));
 
         /// <summary>
