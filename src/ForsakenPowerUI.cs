@@ -225,8 +225,8 @@ namespace GameplayAndCombatQoL
 
             if (effect != null)
             {
-                string name = LocalizeText(effect.m_name);
-                _toggleLabel.text = name;
+                string displayName = LocalizeText(effect.m_name);
+                _toggleLabel.text = displayName;
 
                 if (_toggleIcon != null)
                 {
@@ -244,7 +244,7 @@ namespace GameplayAndCombatQoL
                     }
 
                     tooltip += "\n\nClick to change Forsaken Power.";
-                    _toggleTooltip.Set(name, tooltip, null, Vector2.zero);
+                    _toggleTooltip.Set(displayName, tooltip, null, Vector2.zero);
                 }
             }
             else
